@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using ROOT = Simply.Conversion;
 using ROOTRES = Simply.Conversion.Verification.Resources;
 using ROOTRESSTRINGS = Simply.Conversion.Verification.Resources.Strings;
-using ROOTSCHEMA = Simply.Conversion.Verification.Schema;
 
 namespace Simply.Conversion.Verification
 {

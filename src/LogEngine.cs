@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Diagnostics;
 using System.Data;
-using ADODB;
 using ADOX;
 
 namespace Simply.Conversion.Verification

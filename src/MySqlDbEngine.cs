@@ -148,12 +148,12 @@ namespace Simply.Conversion.Verification
             foreach (DataRow row in data.Rows)
             {
                 string key = (string)row["Key_name"];
-                // The casts assume the provider returns Non_unique and Seq_in_index as long;
-                // another numeric type would throw.
+                // The Non_unique cast assumes the provider returns it as long; Seq_in_index is
+                // converted, as MariaDB returns it as UInt32.
                 bool unique = ((long)row["Non_unique"] == 0);
                 bool primary = (key == "PRIMARY");
 
-                long seqNum = (long)row["Seq_in_index"];
+                long seqNum = Convert.ToInt64(row["Seq_in_index"]);
                 string columnName = (string)row["Column_name"];
 
                 if (constraints.ContainsKey(key))

@@ -526,7 +526,7 @@ namespace Simply.Conversion.Verification
                         tableDifference.ColumnsToRemove.Remove(colToRemove);
                         tableDifference.ColumnsToRename.Add(colToRemove, colToAdd);
                         LogManager.Instance.LogEngine.WriteColumnStatus(
-                            LogEngine.LogDbDataStatus.Rename, tableDifference.TableName,
+                            LogEngine.LogDbDataStatus.Mapped, tableDifference.TableName,
                             colToRemove, colToAdd);
                     }
                 }
@@ -608,7 +608,7 @@ namespace Simply.Conversion.Verification
                             keysToRemoveFromAdd.Enqueue(keyToAdd);
                             keysToRemoveFromRemove.Enqueue(keyToRemove);
                             LogManager.Instance.LogEngine.WriteConstraintStatus(
-                                LogEngine.LogDbDataStatus.Rename, tableDifference.TableName,
+                                LogEngine.LogDbDataStatus.Mapped, tableDifference.TableName,
                                 keyToRemove, keyToAdd);
                         }
                     }
