@@ -52,8 +52,13 @@ namespace Simply.Conversion.Verification
 				{
 					DataTable table = new DataTable(tableName);
 					dbEngine.GetDataAdapterForTable(tableName).FillSchema(table, SchemaType.Source);
-					table.Constraints.Clear();
 					table.PrimaryKey = null;
+					table.Constraints.Clear();
+					foreach (DataColumn column in table.Columns)
+					{
+						column.AutoIncrement = false;
+						column.ReadOnly = false;
+					}
 
 					foreach (DbTableConstraint key in dbEngine.GetTableConstraints(tableName))
 					{
@@ -63,12 +68,6 @@ namespace Simply.Conversion.Verification
 						for (int i = 0; i < columns.Length; i++)
 							columns[i] = table.Columns[key.Columns[i]];
 						table.Constraints.Add(new UniqueConstraint(key.Name, columns, key.IsPrimaryKey));
-					}
-					foreach (DataColumn column in table.Columns)
-					{
-						column.AutoIncrement = false;
-						column.ReadOnly = false;
-						column.Unique = false;
 					}
 					dataSet.Tables.Add(table);
 				}

@@ -2,7 +2,9 @@
 // is a Windows service that runs one MySQL server per company data folder; this stand-in
 // does that work itself with MariaDB: it starts mariadbd on the folder, bound to a free port,
 // records pid and port in a state folder where other processes find them, answers with host
-// and port, and stops the server on request. It serves only the members MySqlDbEngine calls.
+// and port, and stops the server on request. Each process that asks for a server is recorded
+// as its client; like the service's client keep-alive, a server counts as running only while
+// a client process lives. It serves only the members MySqlDbEngine calls.
 
 using System;
 using System.Diagnostics;
@@ -97,6 +99,7 @@ namespace Simply.ConnectionManagerServiceClient
                     if (result != ConnectionManagerError.Success)
                         return result;
                 }
+                AddClient(key, Process.GetCurrentProcess().Id);
                 hostName = Host;
                 port = serverPort.ToString();
             }
@@ -104,13 +107,16 @@ namespace Simply.ConnectionManagerServiceClient
         }
 
         /// <summary>
-        /// Sets isServerRunning to whether a recorded server of dbPath is alive.
+        /// Sets isServerRunning to whether a recorded server of dbPath is alive and a process
+        /// that asked for it still lives.
         /// </summary>
         public ConnectionManagerError IsServerRunning(string dbPath, ref bool isServerRunning)
         {
             string key = Key(NormalizePath(dbPath));
             int pid, port;
-            isServerRunning = ReadRecord(key, out pid, out port) && IsLive(key, pid);
+            isServerRunning = ReadRecord(key, out pid, out port) && IsLive(key, pid) &&
+                Array.Exists(File.ReadAllLines(StatePath(key, ".info")),
+                    line => line.StartsWith("client=") && IsAlive(int.Parse(line.Substring(7))));
             return ConnectionManagerError.Success;
         }
 
@@ -303,6 +309,15 @@ namespace Simply.ConnectionManagerServiceClient
                     int.TryParse(line.Substring(5), out port);
             }
             return pid > 0 && port > 0;
+        }
+
+        /// <summary>Records a client process of the server of a folder key, once.</summary>
+        private static void AddClient(string key, int clientPid)
+        {
+            string file = StatePath(key, ".info");
+            string line = "client=" + clientPid;
+            if (Array.IndexOf(File.ReadAllLines(file), line) < 0)
+                File.AppendAllText(file, line + "\n");
         }
 
         /// <summary>Runs a shell command and waits for it.</summary>
