@@ -105,14 +105,32 @@ namespace Simply.Conversion.Verification
 		#endregion
 
 		#region Files
+		/// <summary>
+		/// A file that cannot be read is logged and leaves the set as it was, so a missing
+		/// reference is found by what the set lacks.
+		/// </summary>
 		public void ReadSchema(string fileName, DataSet dataSet)
 		{
-			dataSet.ReadXmlSchema(fileName);
+			try
+			{
+				dataSet.ReadXmlSchema(fileName);
+			}
+			catch (Exception e)
+			{
+				LogManager.Instance.LogEngine.WriteException(e);
+			}
 		}
 
 		public void ReadXml(string fileName, DataSet dataSet)
 		{
-			dataSet.ReadXml(fileName, XmlReadMode.IgnoreSchema);
+			try
+			{
+				dataSet.ReadXml(fileName, XmlReadMode.IgnoreSchema);
+			}
+			catch (Exception e)
+			{
+				LogManager.Instance.LogEngine.WriteException(e);
+			}
 		}
 
 		public void WriteSchema(DataSet dataSet, string fileName)
