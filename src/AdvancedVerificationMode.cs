@@ -207,6 +207,9 @@ namespace Simply.Conversion.Verification
 				// Removes the four fix-side tasks (2 fixes, 1 recheck, 1 second fix) from the
 				// progress maximum when the user declines.
 				DecrementProgressMax(2*2);
+				// Declining fails the run, so the backup is discarded and the company is left as
+				// it was.
+				bAllValid = false;
 			}
 
 			return bAllValid;
