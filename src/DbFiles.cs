@@ -6,9 +6,9 @@ namespace Simply.Conversion.Verification
 {
 	/// <summary>
 	/// The files and folders that make up one company, so that they can be copied and
-	/// deleted together.
+	/// deleted together; an Access company is its file alone.
 	/// </summary>
-	abstract class DbFiles
+	class DbFiles
 	{
 		#region Members
 
@@ -18,7 +18,7 @@ namespace Simply.Conversion.Verification
 
 		#region Construction
 
-		protected DbFiles(string dbPath)
+		public DbFiles(string dbPath)
 		{
 			m_dbPath = dbPath;
 		}
@@ -38,7 +38,10 @@ namespace Simply.Conversion.Verification
 		/// <summary>
 		/// Full paths of every file and folder of the company.
 		/// </summary>
-		public abstract List<string> FilePaths { get; }
+		public virtual List<string> FilePaths
+		{
+			get { return new List<string> { Path.GetFullPath(m_dbPath) }; }
+		}
 
 		#endregion
 

@@ -16,6 +16,8 @@ namespace Simply.Conversion.Verification
 		public const string DEFAULT_USERNAME = "sysadmin";
 		public const string DEFAULT_PASSWORD = "";
 
+		public const string COMPANY_EXTENSION = ".SAI";
+
 		#endregion
 
 		#region Singleton
@@ -58,15 +60,15 @@ namespace Simply.Conversion.Verification
 			if (IsMySqlCompany(dbPath))
 				return new MySqlDbEngine(dbPath, userName, password, isExclusive);
 
-			throw new NotImplementedException("Access company files: issue 7");
+			return new OleDbEngine(dbPath, userName, password, isExclusive);
 		}
 
 		/// <summary>
-		/// True when the path names a company file that an engine can open.
+		/// True when the path names a company file, NAME.SAI.
 		/// </summary>
 		public bool IsFileValid(string dbPath)
 		{
-			return File.Exists(dbPath) && IsMySqlCompany(dbPath);
+			return File.Exists(dbPath) && String.Compare(Path.GetExtension(dbPath), COMPANY_EXTENSION, true) == 0;
 		}
 
 		private bool IsMySqlCompany(string dbPath)

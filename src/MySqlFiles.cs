@@ -24,7 +24,12 @@ namespace Simply.Conversion.Verification
 
         public override List<string> FilePaths
         {
-            get { return new List<string> { Path.GetFullPath(DbPath), FullFolderFilePath }; }
+            get
+            {
+                List<string> paths = base.FilePaths;
+                paths.Add(FullFolderFilePath);
+                return paths;
+            }
         }
     }
 }

@@ -154,6 +154,22 @@ namespace Simply.Conversion.Verification
 		}
 
 		/// <summary>
+		/// INSERT of the rows a SELECT statement answers into the named columns.
+		/// </summary>
+		public virtual string BuildInsertSelectSqlString(string tableName, string[] columnNames, string selectSqlString)
+		{
+			SqlBuilderUtility.Reset();
+			SqlBuilderUtility.AppendString(String.Format("INSERT INTO {0} ", tableName));
+			SqlBuilderUtility.BeginList();
+			foreach (string columnName in columnNames)
+				SqlBuilderUtility.AddColumnToList(columnName);
+			SqlBuilderUtility.EndList();
+			SqlBuilderUtility.AppendString(" " + selectSqlString);
+
+			return SqlBuilderUtility.GetSqlString();
+		}
+
+		/// <summary>
 		/// UPDATE setting one column to a raw SQL expression, such as LEFT(sRef,15).
 		/// </summary>
 		public virtual string BuildUpdateSqlString(string tableName, string columnName, string sqlExpression)
