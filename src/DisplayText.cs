@@ -140,7 +140,11 @@ namespace Simply.Conversion.Verification
             // A null button text removes the button completely instead of leaving it blank, so a
             // dialog can show only one button or none.
             if (okButtonText == null)
+            {
                 buttonsLayoutPanel.Controls.Remove(yesButton);
+                // Enter would otherwise press the removed button.
+                AcceptButton = null;
+            }
             else
                 yesButton.Text = string.Copy(okButtonText);
 
