@@ -138,23 +138,18 @@ namespace Simply.Conversion.Verification
 
 		public virtual string BuildInsertValuesSqlString(string tableName, string[] columnNames, object[] values)
 		{
-			SqlBuilderUtility.Reset();
-			SqlBuilderUtility.AppendString(String.Format("INSERT INTO {0} ", tableName));
-			SqlBuilderUtility.BeginList();
-			foreach (string columnName in columnNames)
-				SqlBuilderUtility.AddColumnToList(columnName);
-			SqlBuilderUtility.EndList();
-			SqlBuilderUtility.AppendString(" VALUES ");
-			SqlBuilderUtility.BeginList();
+			SqlBuilderUtility valuesUtility = CreateSqlBuilderUtility();
+			valuesUtility.AppendString("VALUES ");
+			valuesUtility.BeginList();
 			foreach (object value in values)
-				SqlBuilderUtility.AddValueToList(value);
-			SqlBuilderUtility.EndList();
+				valuesUtility.AddValueToList(value);
+			valuesUtility.EndList();
 
-			return SqlBuilderUtility.GetSqlString();
+			return BuildInsertSelectSqlString(tableName, columnNames, valuesUtility.GetSqlString());
 		}
 
 		/// <summary>
-		/// INSERT of the rows a SELECT statement answers into the named columns.
+		/// INSERT into the named columns of the rows a SELECT statement, or a VALUES list, gives.
 		/// </summary>
 		public virtual string BuildInsertSelectSqlString(string tableName, string[] columnNames, string selectSqlString)
 		{
