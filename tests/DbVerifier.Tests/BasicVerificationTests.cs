@@ -17,6 +17,7 @@ namespace DbVerifier.Tests
 			"UPDATE DATADICT SET TABLEDATA = X'0102' WHERE TABLENAME = 'tJourEnt';" +
 			"DELETE FROM tNxtPIds WHERE lId = 2;" +
 			"UPDATE tNxtPIds SET lNextId = 1 WHERE lId = 1;" +
+			"UPDATE tNxtPIds SET lNextId = 500 WHERE lId = 3;" +
 			"INSERT INTO tITRec VALUES (10, 'ABCDEFGHIJKLMNOPQRST', 'PAY', 12);" +
 			"ALTER TABLE tJourEnt DROP PRIMARY KEY, MODIFY lId INT NULL;" +
 			"INSERT INTO tJourEnt (lId, sComment) VALUES (NULL, 'null'), (50, 'twin'), (50, 'twin');";
@@ -25,7 +26,8 @@ namespace DbVerifier.Tests
 		{
 			Assert.Equal(Dump(reference, "SELECT TABLENAME, HEX(TABLEDATA) FROM DATADICT ORDER BY 1"),
 				Dump(company.Path, "SELECT TABLENAME, HEX(TABLEDATA) FROM DATADICT ORDER BY 1"));
-			Assert.Equal(Dump(reference, "SELECT lId, lNextId FROM tNxtPIds ORDER BY 1"),
+			// A counter above the reference's is left alone.
+			Assert.Equal(Dump(reference, "SELECT lId, lNextId FROM tNxtPIds ORDER BY 1").Replace("3,3;", "3,500;"),
 				Dump(company.Path, "SELECT lId, lNextId FROM tNxtPIds ORDER BY 1"));
 			Assert.Equal("ABCDEFGHIJKLMNO", company.Scalar("SELECT sRef FROM tITRec WHERE lId = 10"));
 			Assert.Equal(0L, company.Scalar("SELECT COUNT(*) FROM tJourEnt WHERE lId IS NULL"));

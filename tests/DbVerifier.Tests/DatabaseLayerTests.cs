@@ -62,5 +62,33 @@ namespace DbVerifier.Tests
 				Assert.False(new LoginModel(company.Path).IsSysadminPassword("wrong"));
 			}
 		}
+
+		[Fact]
+		public void BackupOfAMissingCompanyFails()
+		{
+			DbEngine engine = DbManager.Instance.GetDbEngine(Path.Combine(Path.GetTempPath(), "dbverifier-missing", "Gone.SAI"), true);
+			Assert.False(engine.Backup());
+			Assert.Null(engine.BackupCopy);
+		}
+
+		[Fact]
+		public void MySqlBuilderRendersValuesAndJoinChains()
+		{
+			SqlBuilder builder = new MySqlBuilder();
+			Assert.Equal("INSERT INTO tVerLog (`sName`, `dtLastRan`, `lId`) VALUES ('O''Brien \\\\', '2020-03-05', NULL)",
+				builder.BuildInsertValuesSqlString("tVerLog", new[] { "sName", "dtLastRan", "lId" },
+					new object[] { "O'Brien \\", new DateTime(2020, 3, 5, 14, 30, 0), null }));
+
+			System.Data.DataSet schema = new System.Data.DataSet();
+			System.Data.DataColumn line = schema.Tables.Add("a").Columns.Add("lBId", typeof(int));
+			System.Data.DataColumn header = schema.Tables.Add("b").Columns.Add("lId", typeof(int));
+			System.Data.DataColumn headerParent = schema.Tables["b"].Columns.Add("lCId", typeof(int));
+			System.Data.DataColumn top = schema.Tables.Add("c").Columns.Add("lId", typeof(int));
+			builder.BeginBuildJoinSubQueriesSqlString("a");
+			builder.InsertJoinSqlString("a", "b", SqlBuilder.JoinTypes.JoinType_Left, new[] { line }, new[] { header });
+			builder.InsertJoinSqlString("b", "c", SqlBuilder.JoinTypes.JoinType_Left, new[] { headerParent }, new[] { top });
+			Assert.Equal("(a LEFT JOIN b ON a.`lBId` = b.`lId`) LEFT JOIN c ON b.`lCId` = c.`lId`",
+				builder.EndBuildJoinSubQueriesSqlString());
+		}
 	}
 }

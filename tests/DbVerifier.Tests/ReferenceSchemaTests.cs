@@ -37,7 +37,7 @@ namespace DbVerifier.Tests
 					company.Execute(BasicVerificationTests.DAMAGE);
 					Assert.Equal(0, company.RunProgram("3", company.Path));
 					foreach (string sql in new[] { "SELECT TABLENAME, HEX(TABLEDATA) FROM DATADICT ORDER BY 1",
-						"SELECT lId, lNextId FROM tNxtPIds ORDER BY 1" })
+						"SELECT lId, lNextId FROM tNxtPIds WHERE lId <> 3 ORDER BY 1" })
 						Assert.Equal(BasicVerificationTests.Dump(original.Path, sql), BasicVerificationTests.Dump(company.Path, sql));
 				}
 				finally
