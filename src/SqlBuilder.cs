@@ -1,3 +1,6 @@
+using System;
+using System.Data;
+
 namespace Simply.Conversion.Verification
 {
 	/// <summary>
@@ -27,12 +30,6 @@ namespace Simply.Conversion.Verification
 		LESSER,
 		LESSEREQUAL,
 	};
-}
-
-namespace Simply.Conversion.Verification
-{
-	using System;
-	using System.Data;
 
 	/// <summary>
 	/// Builds the SQL statements of one engine. Each Build method resets the shared
