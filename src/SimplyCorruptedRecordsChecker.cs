@@ -107,11 +107,19 @@ namespace Simply.Conversion.Verification
 		{
 			foreach (DataColumn column in row.Table.Columns)
 			{
-				if (column.DataType == typeof(Double) && !row.IsNull(column) &&
-					(Double.IsNaN((double)row[column]) || Double.IsInfinity((double)row[column])))
+				if (IsInvalidDouble(row, column))
 					return true;
 			}
 			return false;
+		}
+
+		/// <summary>
+		/// True when the row holds a Double in the column that is not a number.
+		/// </summary>
+		private static bool IsInvalidDouble(DataRow row, DataColumn column)
+		{
+			return column.DataType == typeof(Double) && !row.IsNull(column) &&
+				(Double.IsNaN((double)row[column]) || Double.IsInfinity((double)row[column]));
 		}
 		#endregion
 
@@ -165,8 +173,7 @@ namespace Simply.Conversion.Verification
 						}
 						foreach (DataColumn column in row.Table.Columns)
 						{
-							if (column.DataType == typeof(Double) && !row.IsNull(column) &&
-								(Double.IsNaN((double)row[column]) || Double.IsInfinity((double)row[column])))
+							if (IsInvalidDouble(row, column))
 								row[column] = 0.0;
 						}
 						LogManager.Instance.LogEngine.WriteRecordOperation(LogEngine.LogDbDataOperation.Modify,
