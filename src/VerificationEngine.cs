@@ -113,8 +113,8 @@ namespace Simply.Conversion.Verification
 			return schemaDifferences;
 		}
 		/// <summary>
-		/// Returns true when there is nothing to fix. An exception is logged and still returns
-		/// true, because bSuccess is only set from a FixDifferences call that completed.
+		/// Returns true when there is nothing to fix, otherwise whatever FixDifferences returns.
+		/// An exception is logged and returns false.
 		/// </summary>
 		public bool FixSchema(SimplySchemaComparer comparer, DbEngine dbEngine)
 		{
@@ -134,6 +134,7 @@ namespace Simply.Conversion.Verification
 			catch (Exception ex)
 			{
 				LogManager.Instance.LogEngine.WriteException(ex);
+				bSuccess = false;
 			}
 			LogManager.Instance.LogEngine.Unindent();
 			LogManager.Instance.LogEngine.WriteRawLine(string.Format(ROOTRESSTRINGS.VERIFICATION_LOGSECTION_END, ROOTRESSTRINGS.VERIFICATION_FIX, ROOTRESSTRINGS.VERIFICATION_SCHEMA));
@@ -169,8 +170,8 @@ namespace Simply.Conversion.Verification
 			return securityDifferences;
 		}
 		/// <summary>
-		/// Same contract as FixSchema: true when there are no differences or an exception was
-		/// caught, otherwise whatever FixDifferences returns.
+		/// Same contract as FixSchema: true when there are no differences, false when an
+		/// exception was caught, otherwise whatever FixDifferences returns.
 		/// </summary>
 		public bool FixSecurity(SimplySecurityChecker checker, DbEngine dbEngine)
 		{
@@ -189,6 +190,7 @@ namespace Simply.Conversion.Verification
 			catch (Exception ex)
 			{
 				LogManager.Instance.LogEngine.WriteException(ex);
+				bSuccess = false;
 			}
 			LogManager.Instance.LogEngine.Unindent();
 			LogManager.Instance.LogEngine.WriteRawLine(string.Format(ROOTRESSTRINGS.VERIFICATION_LOGSECTION_END, ROOTRESSTRINGS.VERIFICATION_FIX, ROOTRESSTRINGS.VERIFICATION_SECURITY));
@@ -241,6 +243,7 @@ namespace Simply.Conversion.Verification
 			catch (Exception ex)
 			{
 				LogManager.Instance.LogEngine.WriteException(ex);
+				bSuccess = false;
 			}
 			LogManager.Instance.LogEngine.Unindent();
 			LogManager.Instance.LogEngine.WriteRawLine(string.Format(ROOTRESSTRINGS.VERIFICATION_LOGSECTION_END, ROOTRESSTRINGS.VERIFICATION_FIX, ROOTRESSTRINGS.VERIFICATION_DATADICT));
@@ -293,6 +296,7 @@ namespace Simply.Conversion.Verification
 			catch (Exception ex)
 			{
 				LogManager.Instance.LogEngine.WriteException(ex);
+				bSuccess = false;
 			}
 			LogManager.Instance.LogEngine.Unindent();
 			LogManager.Instance.LogEngine.WriteRawLine(string.Format(ROOTRESSTRINGS.VERIFICATION_LOGSECTION_END, ROOTRESSTRINGS.VERIFICATION_FIX, ROOTRESSTRINGS.VERIFICATION_NEXTPIDS));
@@ -350,6 +354,7 @@ namespace Simply.Conversion.Verification
 			catch (Exception ex)
 			{
 				LogManager.Instance.LogEngine.WriteException(ex);
+				bSuccess = false;
 			}
 			LogManager.Instance.LogEngine.Unindent();
 			LogManager.Instance.LogEngine.WriteRawLine(string.Format(ROOTRESSTRINGS.VERIFICATION_LOGSECTION_END, ROOTRESSTRINGS.VERIFICATION_FIX, ROOTRESSTRINGS.VERIFICATION_RECORDS_CORRUPTED));
@@ -398,6 +403,7 @@ namespace Simply.Conversion.Verification
 			catch (Exception ex)
 			{
 				LogManager.Instance.LogEngine.WriteException(ex);
+				bSuccess = false;
 			}
 			LogManager.Instance.LogEngine.Unindent();
 			LogManager.Instance.LogEngine.WriteRawLine(string.Format(ROOTRESSTRINGS.VERIFICATION_LOGSECTION_END, ROOTRESSTRINGS.VERIFICATION_FIX, ROOTRESSTRINGS.VERIFICATION_RECORDS_ORPHANED));
@@ -450,6 +456,7 @@ namespace Simply.Conversion.Verification
 			catch (Exception ex)
 			{
 				LogManager.Instance.LogEngine.WriteException(ex);
+				bSuccess = false;
 			}
 			LogManager.Instance.LogEngine.Unindent();
 			LogManager.Instance.LogEngine.WriteRawLine(string.Format(ROOTRESSTRINGS.VERIFICATION_LOGSECTION_END, ROOTRESSTRINGS.VERIFICATION_FIX, "Null Records"));
@@ -502,6 +509,7 @@ namespace Simply.Conversion.Verification
 			catch (Exception ex)
 			{
 				LogManager.Instance.LogEngine.WriteException(ex);
+				bSuccess = false;
 			}
 			LogManager.Instance.LogEngine.Unindent();
 			LogManager.Instance.LogEngine.WriteRawLine(string.Format(ROOTRESSTRINGS.VERIFICATION_LOGSECTION_END, ROOTRESSTRINGS.VERIFICATION_FIX, "Duplicated Records"));
@@ -554,6 +562,7 @@ namespace Simply.Conversion.Verification
 			catch (Exception ex)
 			{
 				LogManager.Instance.LogEngine.WriteException(ex);
+				bSuccess = false;
 			}
 			LogManager.Instance.LogEngine.Unindent();
 			LogManager.Instance.LogEngine.WriteRawLine(string.Format(ROOTRESSTRINGS.VERIFICATION_LOGSECTION_END, ROOTRESSTRINGS.VERIFICATION_FIX, "Payment Overflow Records"));
