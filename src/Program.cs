@@ -256,7 +256,7 @@ namespace Simply.Conversion.Verification
 															 false);
 
 			// First we must backup the database so we don't lose anything.
-			DbEngine dbEngine = DbManager.Instance.GetDbEngine(databasePath, true);
+			DbEngine dbEngine = DbManager.Instance.GetDbEngine(databasePath, DbManager.DEFAULT_USERNAME, password, true);
 
 			// Skip the backup in silent mode.
 			if (nonSilentMode)
@@ -440,6 +440,7 @@ namespace Simply.Conversion.Verification
 
 			// Verify and fix the database.
 			if (verificationMode.VerifyFixDatabase(sourceDb.DbPath,
+												   password,
 												   nonSilentMode))
 			{
 				// In non-silent mode the fixes went into the backup copy, not the original.

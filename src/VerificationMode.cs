@@ -12,6 +12,7 @@ namespace Simply.Conversion.Verification
     abstract class VerificationMode
     {
         DbEngine m_dbEngine;
+        string m_password;
         bool m_nonSilentMode;
 
         public VerificationMode()
@@ -44,8 +45,9 @@ namespace Simply.Conversion.Verification
         /// receives the previous stage's result and returns the one to pass on. The loading
         /// progress added here is removed after the last stage.
         /// </summary>
-        public bool VerifyFixDatabase(string dbPath, bool nonSilentMode)
+        public bool VerifyFixDatabase(string dbPath, string password, bool nonSilentMode)
         {
+            m_password = password;
             NonSilentMode = nonSilentMode;
 
             if (!Initialize(dbPath))
@@ -75,7 +77,7 @@ namespace Simply.Conversion.Verification
         {
             if (DbEngine == null)
             {
-                DbEngine = DbManager.Instance.GetDbEngine(dbPath, false);
+                DbEngine = DbManager.Instance.GetDbEngine(dbPath, DbManager.DEFAULT_USERNAME, m_password, false);
                 SimplyVersionInfo v = new SimplyVersionInfo();
                 if (v.SetVersion(DbEngine))
                     LogManager.Instance.LogEngine.WriteRawLine(String.Format("{0}:{1}:{2}", dbPath, v.Version, v.Country));
