@@ -148,7 +148,7 @@ namespace Simply.Conversion.Verification
 				{
 					{
 						// The stack holds each relation visited on the way up the parent chain. It
-						// is used to stop at cycles and, when popped, gives the topmost relation.
+						// is used to stop at cycles.
 						Stack<System.Data.DataRelation> relationStack =
 							new Stack<System.Data.DataRelation>();
 						DataRelation parentRelation = relation;
@@ -205,10 +205,9 @@ namespace Simply.Conversion.Verification
 							parentTableSqlString,
 							relation.ChildTable.PrimaryKey);
 						
-						// The last relation pushed is the highest ancestor reached. The IS NULL
-						// test is placed on its first parent column, not on the direct parent of
-						// the child table.
-						DataRelation clauseRelation = relationStack.Pop();
+						// The IS NULL test is placed on the direct parent of the child table, so a
+						// child whose parent exists is not flagged for a missing higher ancestor.
+						DataRelation clauseRelation = relation;
 
 						// Build the additional SQL where clause for the SQL query
 						SqlClauseBuilder sqlClauseBuilder =
@@ -359,9 +358,10 @@ namespace Simply.Conversion.Verification
 			/// Fix all of the orphaned records.
 			/// </summary>
 			/// <param name="checker">The checker class</param>
-			/// <returns>Always true</returns>
+			/// <returns>True, or false when an exception was logged</returns>
 			private bool FixOrphanedRecords(SimplyOrphanedRecordsChecker checker)
 			{
+				bool result = true;
 				List<SimplyDataRowInvalidRecord> invalidRecordList =
 					checker.OrphanedRecordList;
 
@@ -426,6 +426,7 @@ namespace Simply.Conversion.Verification
 							catch (Exception e)
 							{
 								LogManager.Instance.LogEngine.WriteException(e);
+								result = false;
 							}
 						}
 					}
@@ -433,15 +434,16 @@ namespace Simply.Conversion.Verification
 				catch (Exception e)
 				{
 					LogManager.Instance.LogEngine.WriteException(e);
+					result = false;
                 }
 				finally
 				{
                     DbEngine.CloseConnection();
 				}
 				VerificationEngine.Instance.Progress.RemoveProgress();
-				// True is returned even when exceptions were logged, so HasFixedProblems does not
-				// show partial failures.
-				return true;
+				// False is returned when any exception was logged, so HasFixedProblems shows
+				// partial failures.
+				return result;
 			}
 
 			/// <summary>
