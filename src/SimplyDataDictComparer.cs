@@ -90,9 +90,10 @@ namespace Simply.Conversion.Verification
             // The result comes only from the byte comparison; the data dictionary description
             // check below runs for its own effects and its return value is ignored.
             bool returnValue = AreBinariesSame(row1["TABLEDATA"], row2["TABLEDATA"]);
-            // Casts to byte[] here throw if either TABLEDATA value is not a byte array, even
-            // though AreBinariesSame already returned false for that case.
-            DataDictionary.AreTableDescsEqual((byte[])row1["TABLEDATA"], (byte[])row2["TABLEDATA"]);
+            // The descriptions are compared only when both TABLEDATA values are byte arrays; a
+            // null or other value already made AreBinariesSame return false.
+            if (row1["TABLEDATA"] is byte[] && row2["TABLEDATA"] is byte[])
+                DataDictionary.AreTableDescsEqual((byte[])row1["TABLEDATA"], (byte[])row2["TABLEDATA"]);
             LogManager.Instance.LogEngine.LogInternalMsg("end checking " + (string)row1["TABLENAME"]);
 
             return returnValue;
