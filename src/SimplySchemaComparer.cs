@@ -486,12 +486,13 @@ namespace Simply.Conversion.Verification
                 #region check for renamed columns
 
                 // Candidate renames are keyed by a combined score, name difference plus position
-                // difference, and lowest scores are taken first. SortedList.Add throws when two
-                // pairs get the same score.
+                // difference, and lowest scores are taken first. The comparer never calls two
+                // scores equal, so pairs with the same score are all kept, in the order found.
                 SortedList<int, KeyValuePair<string, string>> diffs
                     = new SortedList<int, KeyValuePair<string, string>>(
                     tableDifference.ColumnsToAdd.Count *
-                    tableDifference.ColumnsToRemove.Count);
+                    tableDifference.ColumnsToRemove.Count,
+                    Comparer<int>.Create((score1, score2) => score1 <= score2 ? -1 : 1));
 
                 foreach (string colToAdd in tableDifference.ColumnsToAdd)
                 {
@@ -502,11 +503,12 @@ namespace Simply.Conversion.Verification
                         {
                             int diffByName = PercentOfNamesDifferent(
                                 colToAdd.ToUpper(), colToRemove.ToUpper());
-                            // how far row is from where we expect this column to be
+                            // how far row is from where we expect this column to be; the first
+                            // column divides by 1
                             int diffByPos = (100 * System.Math.Abs(
                                 destTable.Columns.IndexOf(colToRemove) -
                                 srcTable.Columns.IndexOf(colToAdd)) /
-                                srcTable.Columns.IndexOf(colToAdd));
+                                System.Math.Max(1, srcTable.Columns.IndexOf(colToAdd)));
                             diffs.Add(diffByName + diffByPos,
                                 new KeyValuePair<string, string>(colToRemove, colToAdd));
                         }
@@ -599,8 +601,8 @@ namespace Simply.Conversion.Verification
                 {
                     foreach (string keyToRemove in tableDifference.KeysToRemove)
                     {
-                        // Each key to remove is paired at most once, but one key to add can still
-                        // match several keys to remove.
+                        // Each key to remove and each key to add is paired at most once; the
+                        // remaining keys to remove are still removed.
                         if (!keysToRemoveFromRemove.Contains(keyToRemove) && 
                             AreSameConstraints(srcTable.Constraints[keyToAdd],
                             destTable.Constraints[keyToRemove]))
@@ -610,6 +612,7 @@ namespace Simply.Conversion.Verification
                             LogManager.Instance.LogEngine.WriteConstraintStatus(
                                 LogEngine.LogDbDataStatus.Mapped, tableDifference.TableName,
                                 keyToRemove, keyToAdd);
+                            break;
                         }
                     }
                 }
