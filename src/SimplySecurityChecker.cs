@@ -94,9 +94,9 @@ namespace Simply.Conversion.Verification
         }
 
         /// <summary>
-        /// Left is the expected side. The result carries the left value for every group whose
-        /// rights differ or which the right lacks, and for every user whose rights differ. Names
-        /// found only on the right are not reported.
+        /// Left is the expected side. The result carries the left value for every group and
+        /// every user whose rights differ or which the right lacks. Names found only on the
+        /// right are not reported.
         /// </summary>
         private DbSecurity CompareSecurity(DbSecurity leftSecurity, DbSecurity rightSecurity)
         {
@@ -144,6 +144,12 @@ namespace Simply.Conversion.Verification
 
                         results.AddUserPermission(leftUserName, leftSecurity.UserRights[leftUserName]);
                     }
+                }
+                else
+                {
+                    LogManager.Instance.LogEngine.WriteSecurityStatus(LogEngine.LogDbDataStatus.Missing,
+                        leftSecurity.TableName, leftUserName);
+                    results.AddUserPermission(leftUserName, leftSecurity.UserRights[leftUserName]);
                 }
             }
 
