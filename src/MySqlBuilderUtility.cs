@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace Simply.Conversion.Verification
 {
@@ -47,7 +48,7 @@ namespace Simply.Conversion.Verification
                 // The time of day is dropped, as for Jet.
                 return String.Format("'{0:D4}-{1:D2}-{2:D2}'", ((DateTime)value).Year, ((DateTime)value).Month, ((DateTime)value).Day);
             }
-            return value.ToString();
+            return Convert.ToString(value, CultureInfo.InvariantCulture);
         }
 
         /// <summary>

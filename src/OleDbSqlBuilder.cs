@@ -156,11 +156,19 @@ namespace Simply.Conversion.Verification
 		{
 			string dataType = "";
 
-			// Matching is on the CLR type's short name. An unlisted type, such as Boolean or
-			// Decimal, returns an empty string.
+			// Matching is on the CLR type's short name. An unlisted type returns an empty
+			// string.
 			if (column.DataType.Name.Equals("Byte"))
 			{
 				dataType = "byte";
+			}
+			else if (column.DataType.Name.Equals("Boolean"))
+			{
+				dataType = "bit";
+			}
+			else if (column.DataType.Name.Equals("Decimal"))
+			{
+				dataType = "currency";
 			}
 			else if (column.DataType.Name.Equals("Byte[]"))
 			{
@@ -184,9 +192,10 @@ namespace Simply.Conversion.Verification
 			}
 			else if (column.DataType.Name.Equals("String"))
 			{
-				// A string column with exactly this MaxLength is written as memo. Any other length
-				// becomes TEXT(n); for example, MaxLength 20 gives TEXT(20).
-				if (column.MaxLength == 536870910)
+				// A string column with no MaxLength (-1) or one above Jet's text limit of 255,
+				// such as a memo's 536870910, is written as memo. Any other length becomes
+				// TEXT(n); for example, MaxLength 20 gives TEXT(20).
+				if (column.MaxLength < 0 || column.MaxLength > 255)
 				{
 					dataType = "memo";
 				}

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 using ROOT = Simply.Conversion;
 
@@ -62,8 +63,9 @@ namespace Simply.Conversion.Verification
 				// dropped. For example, 5 March 2020 gives #3/5/2020#.
 				return String.Format("#{0}/{1}/{2}#", dtObject.Month, dtObject.Day, dtObject.Year);
 			}
-			// Other types use ToString, so numbers follow the current culture's formatting.
-			return value.ToString();
+			// Other types are written in the invariant culture, so a fraction keeps its dot
+			// whatever the current culture.
+			return Convert.ToString(value, CultureInfo.InvariantCulture);
 		}
 		#endregion
 	}
