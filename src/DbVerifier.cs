@@ -58,6 +58,8 @@ namespace Simply.Conversion.Verification
 			{
 				this.filePathTextBox.Text = String.Copy(openDialog.FileName);
 			}
+
+			openDialog.Dispose();
 		}
 
 		private void BasicCheckButton_Click(object sender, EventArgs e)
