@@ -15,6 +15,7 @@ namespace DbVerifier.Tests
 		internal const string DAMAGE =
 			"DELETE FROM DATADICT WHERE TABLENAME = 'tITRec';" +
 			"UPDATE DATADICT SET TABLEDATA = X'0102' WHERE TABLENAME = 'tJourEnt';" +
+			"UPDATE DATADICT SET TABLEDATA = NULL WHERE TABLENAME = 'tCompOth';" +
 			"DELETE FROM tNxtPIds WHERE lId = 2;" +
 			"UPDATE tNxtPIds SET lNextId = 1 WHERE lId = 1;" +
 			"UPDATE tNxtPIds SET lNextId = 500 WHERE lId = 3;" +
@@ -59,6 +60,35 @@ namespace DbVerifier.Tests
 					"DELETE FROM tjourent WHERE `lId` IS NULL", "INSERT INTO tjourent SELECT * FROM tVerDuplicates" })
 					Assert.Contains(fix, log);
 			}
+		}
+
+		[Fact]
+		public void SilentModeOpensTheCompanyWithTheGivenPassword()
+		{
+			using (TestCompany company = new TestCompany())
+			{
+				company.Execute("DELETE FROM tNxtPIds WHERE lId = 2;" +
+					"ALTER USER 'sysadmin'@'localhost' IDENTIFIED BY 'secret', 'sysadmin'@'127.0.0.1' IDENTIFIED BY 'secret'," +
+					" 'sysadmin'@'%' IDENTIFIED BY 'secret';");
+				Assert.Equal(0, company.RunProgram("3", company.Path, "secret"));
+
+				Assert.Contains("Added record: tNxtPIds(2)", File.ReadAllText(Path.Combine(TestCompany.ProgramFolder, "DbVerifier.log")));
+			}
+		}
+
+		[Fact]
+		public void AFixThatThrowsFails()
+		{
+			VerificationEngine engine = VerificationEngine.Instance;
+			Assert.False(engine.FixSchema(null, null));
+			Assert.False(engine.FixSecurity(null, null));
+			Assert.False(engine.FixDataDictionary(null, null));
+			Assert.False(engine.FixNextPIds(null, null));
+			Assert.False(engine.FixCorruptedRecords(null));
+			Assert.False(engine.FixOrphanedRecords(null));
+			Assert.False(engine.FixNullRecSqlRecords(null));
+			Assert.False(engine.FixDuplicatedRecSqlRecords(null));
+			Assert.False(engine.FixPaymentOverflowRecords(null));
 		}
 
 		/// <summary>

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
+using System.Threading;
 using Simply.Conversion.Verification;
 using Xunit;
 
@@ -75,9 +77,18 @@ namespace DbVerifier.Tests
 		public void MySqlBuilderRendersValuesAndJoinChains()
 		{
 			SqlBuilder builder = new MySqlBuilder();
-			Assert.Equal("INSERT INTO tVerLog (`sName`, `dtLastRan`, `lId`) VALUES ('O''Brien \\\\', '2020-03-05', NULL)",
-				builder.BuildInsertValuesSqlString("tVerLog", new[] { "sName", "dtLastRan", "lId" },
-					new object[] { "O'Brien \\", new DateTime(2020, 3, 5, 14, 30, 0), null }));
+			CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+			Thread.CurrentThread.CurrentCulture = new CultureInfo("fr-CA");
+			try
+			{
+				Assert.Equal("INSERT INTO tVerLog (`sName`, `dtLastRan`, `lId`, `dAmount`) VALUES ('O''Brien \\\\', '2020-03-05', NULL, 1.5)",
+					builder.BuildInsertValuesSqlString("tVerLog", new[] { "sName", "dtLastRan", "lId", "dAmount" },
+						new object[] { "O'Brien \\", new DateTime(2020, 3, 5, 14, 30, 0), null, 1.5 }));
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentCulture = culture;
+			}
 
 			System.Data.DataSet schema = new System.Data.DataSet();
 			System.Data.DataColumn line = schema.Tables.Add("a").Columns.Add("lBId", typeof(int));

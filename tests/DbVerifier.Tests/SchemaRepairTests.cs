@@ -1,6 +1,8 @@
 using System;
 using System.Data;
+using System.Globalization;
 using System.IO;
+using System.Threading;
 using Simply.Conversion.Verification;
 using Simply.Conversion.Verification.Resources;
 using Xunit;
@@ -48,16 +50,28 @@ namespace DbVerifier.Tests
 				company.Columns["sName"].MaxLength = 30;
 				company.Constraints.Add(new UniqueConstraint("PRIMARY", company.Columns["lId"], true));
 
+				// tD: both columns renamed, the first one included, with tied scores. tE: a foreign
+				// key to add stands for one of two extra keys; the other is still removed.
+				DataTable keys = Table("tE", "lId", typeof(int), "lBId", typeof(int));
+				keys.Constraints.Add(new UniqueConstraint("uA", keys.Columns["lId"]));
+				keys.Constraints.Add(new UniqueConstraint("uB", keys.Columns["lBId"]));
+				SimplySchemaXml referenceXml = ReadSchema(folder, "reference", reference, Table("tB", "lId", typeof(int)), Table("tC", "a", typeof(int), "b", typeof(string)),
+					Table("tD", "sNameA", typeof(string), "sNameB", typeof(string)), Table("tE", "lId", typeof(int), "lBId", typeof(int)));
+				DataTable foreign = referenceXml.Schema.Tables["tE"];
+				foreign.Constraints.Add(new ForeignKeyConstraint("fkB", referenceXml.Schema.Tables["tB"].Columns["lId"], foreign.Columns["lBId"]));
 				SimplySchemaComparer comparer = new SimplySchemaComparer();
-				comparer.Initialize(
-					ReadSchema(folder, "reference", reference, Table("tB", "lId", typeof(int)), Table("tC", "a", typeof(int), "b", typeof(string))),
-					ReadSchema(folder, "company", company, Table("tX", "lId", typeof(int)), Table("tC", "b", typeof(string), "a", typeof(int))));
+				comparer.Initialize(referenceXml,
+					ReadSchema(folder, "company", company, Table("tX", "lId", typeof(int)), Table("tC", "b", typeof(string), "a", typeof(int)),
+					Table("tD", "sNameX", typeof(string), "sNameY", typeof(string)), keys));
 				comparer.Compare();
 
 				Assert.True(comparer.HasDifferences);
 				Assert.Equal(new[] { "tB" }, comparer.TablesToAdd);
 				Assert.Equal(new[] { "tX" }, comparer.TablesToRemove);
-				Assert.Equal(new[] { "tA", "tC" }, comparer.TablesToModify);
+				Assert.Equal(new[] { "tA", "tC", "tD" }, comparer.TablesToModify);
+				Assert.Equal("sNameA", comparer.TableDifferences["tD"].ColumnsToRename["sNameX"]);
+				Assert.Equal("sNameB", comparer.TableDifferences["tD"].ColumnsToRename["sNameY"]);
+				Assert.Equal(new[] { "uB" }, comparer.TableDifferences["tE"].KeysToRemove);
 				SimplySchemaComparer.TableDifference difference = comparer.TableDifferences["tA"];
 				Assert.Equal(new[] { "dAmount" }, difference.ColumnsToAdd);
 				Assert.Equal(new[] { "lExtra" }, difference.ColumnsToRemove);
@@ -69,6 +83,58 @@ namespace DbVerifier.Tests
 			finally
 			{
 				Directory.Delete(folder, true);
+			}
+		}
+
+		[Fact]
+		public void SecurityCheckerFindsAUserWithoutRights()
+		{
+			string folder = Path.Combine(Path.GetTempPath(), "dbverifier-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(folder);
+			try
+			{
+				SimplySchemaXml reference = ReadSchema(folder, "reference", Table("tA", "lId", typeof(int)));
+				SimplySchemaXml company = ReadSchema(folder, "company", Table("tA", "lId", typeof(int)));
+				DbSecurity rights = new DbSecurity("tA");
+				rights.AddGroupPermission("Admins", 1);
+				rights.AddUserPermission("sysadmin", 2);
+				rights.AddToDataSet(reference.XmlData);
+				DbSecurity groupRights = new DbSecurity("tA");
+				groupRights.AddGroupPermission("Admins", 1);
+				groupRights.AddToDataSet(company.XmlData);
+
+				SimplySecurityChecker checker = new SimplySecurityChecker();
+				checker.Initialize(reference, company);
+				checker.Compare();
+
+				Assert.True(checker.HasDifferences);
+				Assert.Equal(2, checker.TablesWithBadSecurity[0].UserRights["sysadmin"]);
+				Assert.Empty(checker.TablesWithBadSecurity[0].GroupRights);
+			}
+			finally
+			{
+				Directory.Delete(folder, true);
+			}
+		}
+
+		[Fact]
+		public void JetBuilderWritesATypeForEachColumnAndNumbersWithADot()
+		{
+			SqlBuilder builder = new OleDbSqlBuilder();
+			DataTable table = Table("tA", "sNote", typeof(string), "bPaid", typeof(bool), "mAmount", typeof(decimal));
+			Assert.Equal("ALTER TABLE tA ADD [sNote] memo NULL", builder.BuildAddColumnSqlString("tA", table.Columns["sNote"], null));
+			Assert.Equal("ALTER TABLE tA ALTER COLUMN [bPaid] bit NULL", builder.BuildModifyColumnSqlString("tA", table.Columns["bPaid"]));
+			Assert.Equal("ALTER TABLE tA ADD [mAmount] currency NULL", builder.BuildAddColumnSqlString("tA", table.Columns["mAmount"], null));
+
+			CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+			Thread.CurrentThread.CurrentCulture = new CultureInfo("fr-CA");
+			try
+			{
+				Assert.Equal("INSERT INTO tA ([mAmount]) VALUES (1.5)", builder.BuildInsertValuesSqlString("tA", new[] { "mAmount" }, new object[] { 1.5 }));
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentCulture = culture;
 			}
 		}
 
