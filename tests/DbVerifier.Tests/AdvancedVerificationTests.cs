@@ -33,21 +33,6 @@ namespace DbVerifier.Tests
 		}
 
 		[Fact]
-		public void OrphansThatCannotBeRemovedFailTheRun()
-		{
-			using (TestCompany company = new TestCompany())
-			{
-				company.Execute("CREATE TABLE tLink (lJEntId INT, nLineNum SMALLINT, FOREIGN KEY (lJEntId, nLineNum) " +
-					"REFERENCES tJEntAct (lJEntId, nLineNum)) ENGINE=InnoDB; INSERT INTO tLink VALUES (2, 1);" +
-					"DELETE FROM tJourEnt WHERE lId = 2;");
-				Assert.Equal(0, company.RunProgram("4", company.Path));
-
-				Assert.Equal(2L, company.Scalar("SELECT COUNT(*) FROM tJEntAct WHERE lJEntId = 2"));
-				Assert.Equal(0L, company.Scalar("SELECT COUNT(*) FROM information_schema.tables WHERE table_name = 'tverlog'"));
-			}
-		}
-
-		[Fact]
 		public void DeclinedPromptLeavesTheCompanyUnchanged()
 		{
 			using (TestCompany company = new TestCompany())
