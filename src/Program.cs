@@ -73,7 +73,7 @@ namespace Simply.Conversion.Verification
 			RunMode runMode = RunMode.Normal;
 			string databasePath = "";
 			string password = "";
-			IntPtr ownerHandle = (IntPtr)0;
+			IntPtr ownerHandle = IntPtr.Zero;
 			Form ownerWindow = null;
 
 			// Set the language based on the registry value.
@@ -99,7 +99,7 @@ namespace Simply.Conversion.Verification
 					runMode = RunMode.Normal;
 					databasePath = "";
 					password = "";
-					ownerHandle = (IntPtr)0;
+					ownerHandle = IntPtr.Zero;
 				}
 			}
 
@@ -122,7 +122,7 @@ namespace Simply.Conversion.Verification
 
 
 			// Get the owner window to suspend it while we do our thing.
-			if ((int)ownerHandle != 0)
+			if (ownerHandle != IntPtr.Zero)
 			{
 				// Control.FromHandle returns null when no Control in this process owns the handle.
 				// In that case ownerWindow stays null.
@@ -151,9 +151,8 @@ namespace Simply.Conversion.Verification
 					bool advancedMode = false;
 
 					// Determine modes.
-					RunMode mode = runMode;
 					// BasicBackground keeps both defaults: non-silent and basic.
-					switch (mode)
+					switch (runMode)
 					{
 						case RunMode.AdvancedBackground:
 							{
