@@ -1,7 +1,5 @@
 using System.Windows.Forms;
 
-using ROOT = Simply.Conversion;
-using ROOTRES = Simply.Conversion.Verification.Resources;
 using ROOTRESSTRINGS = Simply.Conversion.Verification.Resources.Strings;
 
 namespace Simply.Conversion.Verification

@@ -1,8 +1,5 @@
-using ROOT = Simply.Conversion;
-
 namespace Simply.Conversion.Verification
 {
-	#region DbEngineDifferences
 	#region DbEngineDifferences
 	/// <summary>
 	/// Describes which verification steps an engine supports. By default every step is allowed and
@@ -99,6 +96,5 @@ namespace Simply.Conversion.Verification
 			get { return false; }
 		}
 	}
-	#endregion
 	#endregion
 }

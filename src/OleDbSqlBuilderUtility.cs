@@ -1,8 +1,6 @@
 using System;
 using System.Globalization;
 
-using ROOT = Simply.Conversion;
-
 namespace Simply.Conversion.Verification
 {
 	#region OleDbSqlBuilderUtility

@@ -1,13 +1,10 @@
 using System;
 using System.Windows.Forms;
 
-using ROOT = Simply.Conversion;
-using ROOTRES = Simply.Conversion.Verification.Resources;
 using ROOTRESSTRINGS = Simply.Conversion.Verification.Resources.Strings;
 
 namespace Simply.Conversion.Verification
 {
-	#region VerificationEngine
 	#region VerificationEngine
 	/// <summary>
 	/// VerificationEngine used to provide an abstracted interface to do all verification and fixing
@@ -578,7 +575,7 @@ namespace Simply.Conversion.Verification
 		/// </summary>
 		public bool MarkTableFixed(DbEngine dbEngine)
 		{
-			DbTable dbVerLogTable = new SimplyDbVerLog();
+			SimplyDbVerLog dbVerLogTable = new SimplyDbVerLog();
 
 			string strSql;
 			try
@@ -588,7 +585,7 @@ namespace Simply.Conversion.Verification
 
 				if (!dbVerLogTable.DoesTableExist(dbEngine))
 				{
-					if (!dbEngine.CreateTable(((SimplyDbVerLog)dbVerLogTable).TableSchema))
+					if (!dbEngine.CreateTable(dbVerLogTable.TableSchema))
 					{
 						// A failed CreateTable is turned into an exception so the catch block
 						// discards the transaction.
@@ -618,6 +615,5 @@ namespace Simply.Conversion.Verification
 		}
 		#endregion
 	}
-	#endregion
 	#endregion
 }
