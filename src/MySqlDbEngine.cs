@@ -144,38 +144,35 @@ namespace Simply.Conversion.Verification
 
             // Keeps each index in the order of its first appearance, because Dictionary
             // enumeration order is not guaranteed.
-            List<string> contraintList = new List<string>();
+            List<string> constraintList = new List<string>();
             foreach (DataRow row in data.Rows)
             {
                 string key = (string)row["Key_name"];
-                // The Non_unique cast assumes the provider returns it as long; Seq_in_index is
-                // converted, as MariaDB returns it as UInt32.
+                // The Non_unique cast assumes the provider returns it as long.
                 bool unique = ((long)row["Non_unique"] == 0);
                 bool primary = (key == "PRIMARY");
 
-                long seqNum = Convert.ToInt64(row["Seq_in_index"]);
                 string columnName = (string)row["Column_name"];
 
                 if (constraints.ContainsKey(key))
                 {
-                    // Columns are appended in row order; Seq_in_index is read but not used to sort
-                    // them.
+                    // Columns are appended in row order; Seq_in_index is not used to sort them.
                     constraints[key].Columns.Add(columnName);
                 }
                 else
                 {
-                    contraintList.Add(key);
+                    constraintList.Add(key);
                     constraints.Add(key, new DbTableConstraint(key, unique, primary));
                     constraints[key].Columns.Add(columnName);
                 }
             }
 
-            List<DbTableConstraint> data0 = new List<DbTableConstraint>();
-            foreach (string item in contraintList)
+            List<DbTableConstraint> orderedConstraints = new List<DbTableConstraint>();
+            foreach (string item in constraintList)
             {
-                data0.Add(constraints[item]);
+                orderedConstraints.Add(constraints[item]);
             }
-            return data0;
+            return orderedConstraints;
         }
 
         /// <summary>
@@ -206,8 +203,8 @@ namespace Simply.Conversion.Verification
 
             MySqlDataAdapter dataAdapter = new MySqlDataAdapter(sqlStatement, Connection as MySqlConnection);
             // Creating the builder ties it to the adapter, so insert, update and delete commands
-            // come from the select statement even though the local variable is never read.
-            MySqlCommandBuilder builder = new MySqlCommandBuilder(dataAdapter);
+            // come from the select statement.
+            new MySqlCommandBuilder(dataAdapter);
             return dataAdapter;
         }
 
@@ -234,7 +231,7 @@ namespace Simply.Conversion.Verification
             MySqlDataAdapter dataAdapter = new MySqlDataAdapter();
 
             // build the update, insert and delete commands
-            MySqlCommandBuilder builder = new MySqlCommandBuilder(dataAdapter);
+            new MySqlCommandBuilder(dataAdapter);
             // Maps the default "Table" name that Fill uses to tableName, so the filled DataTable
             // takes the real table name.
             dataAdapter.TableMappings.Add("Table", tableName);
