@@ -28,18 +28,18 @@ namespace Simply.Conversion.Verification
 
 			sqlString = sqlBuilder.BuildSelectSqlString("titrec", "lId", "sRef", "sSource3");
 
-			SqlClauseBuilder sqlClause1 = sqlBuilder.CreateSqlClauseBuilder();
-			SqlClauseBuilder sqlClause2 = sqlBuilder.CreateSqlClauseBuilder();
-			SqlClauseBuilder sqlClause3 = sqlBuilder.CreateSqlClauseBuilder();
+			SqlClauseBuilder overflowClause = sqlBuilder.CreateSqlClauseBuilder();
+			SqlClauseBuilder longRefClause = sqlBuilder.CreateSqlClauseBuilder();
+			SqlClauseBuilder paymentsJournalClause = sqlBuilder.CreateSqlClauseBuilder();
 
-			sqlClause2.BuildSqlClauseString(SqlFunctionType.LENGTH, new SqlColumnNameDataType("sRef"), SqlOperatorType.GREATER, SqlFunctionType.NONE, 15);
-			sqlClause3.BuildSqlClauseString(SqlFunctionType.NONE, new SqlColumnNameDataType("nJournal"), SqlOperatorType.EQUAL, SqlFunctionType.NONE, 12); //Payments Journal
+			longRefClause.BuildSqlClauseString(SqlFunctionType.LENGTH, new SqlColumnNameDataType("sRef"), SqlOperatorType.GREATER, SqlFunctionType.NONE, 15);
+			paymentsJournalClause.BuildSqlClauseString(SqlFunctionType.NONE, new SqlColumnNameDataType("nJournal"), SqlOperatorType.EQUAL, SqlFunctionType.NONE, 12); //Payments Journal
 
 			// Both conditions must hold: sRef is longer than 15 characters and the row belongs to
 			// journal 12.
-			sqlClause1.BuildSqlClauseString(sqlClause2, SqlOperatorType.AND, sqlClause3);
+			overflowClause.BuildSqlClauseString(longRefClause, SqlOperatorType.AND, paymentsJournalClause);
 
-			sqlString = sqlBuilder.InsertWhereClause(sqlClause1);
+			sqlString = sqlBuilder.InsertWhereClause(overflowClause);
 
 			if (CheckForRecordsFromQuery("titrec", sqlString))
 			{
@@ -49,7 +49,7 @@ namespace Simply.Conversion.Verification
 				sqlString = sqlBuilder.BuildUpdateSqlString("titrec", "sRef", "LEFT(sRef,15)");
 				// Attaches the same filter to the update, so only payment rows longer than 15
 				// characters get trimmed to LEFT(sRef,15).
-				sqlString = sqlBuilder.InsertWhereClause(sqlClause1);
+				sqlString = sqlBuilder.InsertWhereClause(overflowClause);
 
 				record.SqlStatements.Add(sqlString);
 

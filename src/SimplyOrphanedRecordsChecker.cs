@@ -205,18 +205,16 @@ namespace Simply.Conversion.Verification
 							parentTableSqlString,
 							relation.ChildTable.PrimaryKey);
 						
-						// The IS NULL test is placed on the direct parent of the child table, so a
-						// child whose parent exists is not flagged for a missing higher ancestor.
-						DataRelation clauseRelation = relation;
-
 						// Build the additional SQL where clause for the SQL query
 						SqlClauseBuilder sqlClauseBuilder =
 							sqlBuilder.CreateSqlClauseBuilder();
 						// After a left join, a null parent key column marks a row with no matching
-						// parent record. Only the first column of a composite key is tested.
+						// parent record. Only the first column of a composite key is tested. The
+						// IS NULL test is placed on the direct parent of the child table, so a
+						// child whose parent exists is not flagged for a missing higher ancestor.
 						sqlClauseBuilder.BuildSqlClauseString(
 							SqlFunctionType.ISNULL,
-							clauseRelation.ParentColumns[0]);
+							relation.ParentColumns[0]);
 
 						whereClause = sqlBuilder.InsertWhereClause(sqlClauseBuilder);
 

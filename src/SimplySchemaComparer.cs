@@ -756,11 +756,11 @@ namespace Simply.Conversion.Verification
         /// <param name="name2">Second name to compare.</param>
         private int PercentOfNamesDifferent(string name1, string name2)
         {
-            // The divisor is the longer length, not an average. Two empty names divide by zero.
+            // The divisor is the longer length. Two empty names divide by zero.
             // Example: "AMT" against "AMNT" is 1 edit over 4 letters, which is 25.
-            int aveNameSize = System.Math.Max(name1.Length, name2.Length);
+            int longerNameSize = System.Math.Max(name1.Length, name2.Length);
 
-            return (100 * NumberOfNamesDifferences(name1, name2) / aveNameSize);
+            return (100 * NumberOfNamesDifferences(name1, name2) / longerNameSize);
         }
 
         #endregion

@@ -78,9 +78,9 @@ namespace Simply.Conversion.Verification
             if (DbEngine == null)
             {
                 DbEngine = DbManager.Instance.GetDbEngine(dbPath, DbManager.DEFAULT_USERNAME, m_password, false);
-                SimplyVersionInfo v = new SimplyVersionInfo();
-                if (v.SetVersion(DbEngine))
-                    LogManager.Instance.LogEngine.WriteRawLine(String.Format("{0}:{1}:{2}", dbPath, v.Version, v.Country));
+                SimplyVersionInfo versionInfo = new SimplyVersionInfo();
+                if (versionInfo.SetVersion(DbEngine))
+                    LogManager.Instance.LogEngine.WriteRawLine(String.Format("{0}:{1}:{2}", dbPath, versionInfo.Version, versionInfo.Country));
             }
 
             return true;
