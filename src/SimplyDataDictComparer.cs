@@ -128,7 +128,7 @@ namespace Simply.Conversion.Verification
                 {
                     LogManager.Instance.LogEngine.LogInternalMsg(string.Format("{0}th byte is different: {1}->{2}.", i.ToString(), binaryA[i].ToString(), binaryB[i].ToString()));
                     // allow for some exception ( 0 vs 32 for field name spaces greater than 9 )
-                    if (i >= 4 && i <= 12)
+                    if (i >= SimplyDataDictionary.NAME_FIRST_BYTE && i <= SimplyDataDictionary.NAME_LAST_BYTE)
                     {
                         if ((binaryA[i] == 32 && binaryB[i] == 0) ||
                             binaryA[i] == 0 && binaryB[i] == 32)

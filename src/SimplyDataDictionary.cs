@@ -15,8 +15,8 @@ namespace Simply.Conversion.Verification
 		/// <summary>
 		/// The bytes of a description that hold the table's name, padded with 0 or 32.
 		/// </summary>
-		private const int NAME_FIRST_BYTE = 4;
-		private const int NAME_LAST_BYTE = 12;
+		public const int NAME_FIRST_BYTE = 4;
+		public const int NAME_LAST_BYTE = 12;
 
 		private static readonly Regex HISTORICAL_TABLE = new Regex(@"^(.*\D)(\d\d)$");
 		#endregion
